@@ -92,7 +92,7 @@ namespace System.Windows.Media
 
 namespace System.Windows.Media.Imaging
 {
-    public enum BitmapCreateOptions { None, DelayCreation, IgnoreImageCache, BackgroundCreation }
+    public enum BitmapCreateOptions { None }
 
     // keeps its picture as ARGB ints, as Silverlight does
     public class BitmapSource : ImageSource

@@ -31,8 +31,7 @@ namespace System.Windows.Navigation
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public NavigationFailedEventArgs(Uri uri, Exception exception) { Uri = uri; Exception = exception; }
-        public Uri Uri { get; private set; }
+        public NavigationFailedEventArgs(Exception exception) { Exception = exception; }
         public Exception Exception { get; private set; }
         public bool Handled { get; set; }
     }
@@ -78,7 +77,7 @@ namespace Microsoft.Phone.Controls
             }
             catch (Exception ex)
             {
-                var args = new NavigationFailedEventArgs(source, ex);
+                var args = new NavigationFailedEventArgs(ex);
                 if (NavigationFailed != null) NavigationFailed(this, args);
                 if (!args.Handled)
                     throw;
@@ -308,7 +307,7 @@ namespace Microsoft.Phone.Tasks
         }
     }
 
-    public enum MarketplaceContentType { Applications, Music }
+    public enum MarketplaceContentType { Applications }
 
     // the marketplace tasks say what they would open
     public class MarketplaceDetailTask

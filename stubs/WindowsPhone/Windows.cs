@@ -146,7 +146,7 @@ namespace System.Windows
 
     public enum MessageBoxButton { OK, OKCancel }
 
-    public enum MessageBoxResult { None, OK, Cancel }
+    public enum MessageBoxResult { None, OK }
 
     // shows its text and answers OK
     public static class MessageBox
