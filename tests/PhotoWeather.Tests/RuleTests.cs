@@ -69,17 +69,19 @@ namespace PhotoWeather.Tests
         [Fact]
         public void RotateStreamTakesRightAnglesOnly()
         {
-            var photo = File.OpenRead(Run.Photo().Substring("photo ".Length));
-            Assert.Same(photo, Global.RotateStream(photo, 0));
-            Assert.Same(photo, Global.RotateStream(photo, 360));
-            Assert.Throws<ArgumentException>(() => Global.RotateStream(photo, -90));
-            Assert.Throws<ArgumentException>(() => Global.RotateStream(photo, 45));
-            foreach (var turn in new[] { new[] { 180, 312, 232 }, new[] { 270, 8, 312 } })
+            using (var photo = File.OpenRead(Run.Photo().Substring("photo ".Length)))
             {
-                var rotated = Global.RotateStream(photo, turn[0]);
-                rotated.Position = 0;
-                using (var bitmap = SKBitmap.Decode(rotated))
-                    Assert.True(Run.IsRed(bitmap.GetPixel(turn[1], turn[2])), turn[0] + "°");
+                Assert.Same(photo, Global.RotateStream(photo, 0));
+                Assert.Same(photo, Global.RotateStream(photo, 360));
+                Assert.Throws<ArgumentException>(() => Global.RotateStream(photo, -90));
+                Assert.Throws<ArgumentException>(() => Global.RotateStream(photo, 45));
+                foreach (var turn in new[] { new[] { 180, 312, 232 }, new[] { 270, 8, 312 } })
+                {
+                    var rotated = Global.RotateStream(photo, turn[0]);
+                    rotated.Position = 0;
+                    using (var bitmap = SKBitmap.Decode(rotated))
+                        Assert.True(Run.IsRed(bitmap.GetPixel(turn[1], turn[2])), turn[0] + "°");
+                }
             }
         }
     }
