@@ -29,11 +29,13 @@ namespace PhotoWeather
         private double originYScreenOffset;
         public double accumulatedScale = 1;
         public ProgressIndicator progressBar { get; set; }
+        private CameraCaptureTask cameraCaptureTask = new CameraCaptureTask();
 
         // Constructor
         public MainPage()
         {
             InitializeComponent();
+            cameraCaptureTask.Completed += cp_Completed;
         }
 
         private void menuSettings_Click(object sender, EventArgs e)
@@ -43,9 +45,7 @@ namespace PhotoWeather
 
         void addImage_Click(object sender, EventArgs e)
         {
-            var task = new CameraCaptureTask();
-            task.Completed += cp_Completed;
-            task.Show();
+            cameraCaptureTask.Show();
         }
 
         void cp_Completed(object sender, PhotoResult e)

@@ -78,7 +78,6 @@ namespace PhotoWeather.Tests
                 foreach (var turn in new[] { new[] { 180, 312, 232 }, new[] { 270, 8, 312 } })
                 {
                     var rotated = Global.RotateStream(photo, turn[0]);
-                    rotated.Position = 0;
                     using (var bitmap = SKBitmap.Decode(rotated))
                         Assert.True(Run.IsRed(bitmap.GetPixel(turn[1], turn[2])), turn[0] + "°");
                 }

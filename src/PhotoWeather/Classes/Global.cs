@@ -62,6 +62,7 @@ namespace PhotoWeather.Classes
                     }
             var ms = new MemoryStream();
             wbDest.SaveJpeg(ms, wbDest.PixelWidth, wbDest.PixelHeight, 0, 100);
+            ms.Position = 0;
             return ms;
         }
     }
