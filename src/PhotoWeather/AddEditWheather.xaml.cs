@@ -34,8 +34,8 @@ namespace PhotoWeather
         int currentMode;
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
-            int editVode = (int)PhoneApplicationService.Current.State[Global.Aps_editMode];
-            if (editVode == 0) //Add
+            int editMode = (int)PhoneApplicationService.Current.State[Global.Aps_editMode];
+            if (editMode == 0) //Add
             {
                 currentMode = 0;
                 PageTitle.Text = "Add location";
@@ -95,9 +95,9 @@ namespace PhotoWeather
             var url = "http://where.yahooapis.com/v1/places.q(" + Uri.EscapeUriString(qs) + "%2A);count=20?appid=" + Global.geoAppID + "&view=long";
             searchRequest = WebRequest.CreateHttp(url);
             searchRequest.Method = "GET";
-            searchRequest.BeginGetResponse(AsynSearch, searchRequest);
+            searchRequest.BeginGetResponse(AsyncSearch, searchRequest);
         }
-        void AsynSearch(IAsyncResult res)
+        void AsyncSearch(IAsyncResult res)
         {
             HttpWebRequest request = res.AsyncState as HttpWebRequest;
             HttpWebResponse response = null;

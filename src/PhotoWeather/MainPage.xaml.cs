@@ -144,7 +144,7 @@ namespace PhotoWeather
             }
         }
 
-        private void ShowPogress(string text)
+        private void ShowProgress(string text)
         {
             Dispatcher.BeginInvoke(() =>
                 {
@@ -152,7 +152,7 @@ namespace PhotoWeather
                     progressBar.IsVisible = true;
                 });
         }
-        private void HidePogress()
+        private void HideProgress()
         {
             Dispatcher.BeginInvoke(() =>
             {
@@ -352,7 +352,7 @@ namespace PhotoWeather
             } while (n > 0);
             input.Position = position;
         }
-        private static void CopyStream2(Stream input, IsolatedStorageFileStream output)
+        private static void CopyStream(Stream input, IsolatedStorageFileStream output)
         {
             var bytes = new byte[0x8000];
             long position = input.Position;
@@ -396,7 +396,7 @@ namespace PhotoWeather
             args.Request = _request;
             args.LocationItem = item;
 
-            ShowPogress("Loading weather...");
+            ShowProgress("Loading weather...");
 
             _request.BeginGetResponse(getWeather, args);
         }
@@ -460,7 +460,7 @@ namespace PhotoWeather
             }
             finally
             {
-                HidePogress();
+                HideProgress();
             }
         }
         private void AddText(Canvas canvas, string text, double x, double y, int fontSize, Brush foreBrush, out double newX, out double newY)
@@ -603,7 +603,7 @@ namespace PhotoWeather
                         using (IsolatedStorageFileStream fileStream = userStore.OpenFile(Global.ImageOriginalName, FileMode.Create))
                         {
                             buff.Seek(0, 0);
-                            CopyStream2(buff, fileStream);
+                            CopyStream(buff, fileStream);
                         }
                         if (userStore.FileExists(Global.ImageName))
                             userStore.DeleteFile(Global.ImageName);
@@ -618,7 +618,7 @@ namespace PhotoWeather
             }
             finally
             {
-                HidePogress();
+                HideProgress();
             }
         }
     }

@@ -24,9 +24,9 @@ namespace PhotoWeather
         {
             if (PhoneApplicationService.Current.State.ContainsKey(Global.Aps_editMode))
             {
-                var editVode = (int)PhoneApplicationService.Current.State[Global.Aps_editMode];
+                var editMode = (int)PhoneApplicationService.Current.State[Global.Aps_editMode];
                 var item = PhoneApplicationService.Current.State[Global.Aps_editItem] as MyLocationItem;
-                if (editVode == 0) //Add
+                if (editMode == 0) //Add
                 {
                     AddNewItem(item);
                 }
