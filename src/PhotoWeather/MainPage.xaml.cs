@@ -223,14 +223,14 @@ namespace PhotoWeather
         {
             this.ApplicationBar.IsMenuEnabled = false;
             foreach (IApplicationBarIconButton button in this.ApplicationBar.Buttons)
-                (button as IApplicationBarMenuItem).IsEnabled = false;
+                button.IsEnabled = false;
         }
 
         private void EnableMenu()
         {
             this.ApplicationBar.IsMenuEnabled = true;
             foreach (IApplicationBarIconButton button in this.ApplicationBar.Buttons)
-                (button as IApplicationBarMenuItem).IsEnabled = true;
+                button.IsEnabled = true;
             (ApplicationBar.Buttons[1] as IApplicationBarMenuItem).IsEnabled = (this.zoomTopImage.Source != null);
             (ApplicationBar.Buttons[2] as IApplicationBarMenuItem).IsEnabled = (this.zoomTopImage.Source != null);
         }
@@ -512,9 +512,8 @@ namespace PhotoWeather
             picCanvas.Children.Add(img);
             Canvas.SetLeft(img, 5);
             Canvas.SetTop(img, 22);
-            var tempCanvas = picCanvas;
             var temp = myLocationItem.Temperature.ToString() + (myLocationItem.UnitType == 0 ? "F" : "C");
-            AddText(tempCanvas, temp, 53, 15, 50, new SolidColorBrush(Colors.Black), out inX, out inY);
+            AddText(picCanvas, temp, 53, 15, 50, new SolidColorBrush(Colors.Black), out inX, out inY);
             double oldInX = inX;
             AddText(picCanvas, myLocationItem.LocationName + ", " + myLocationItem.LocationCountry + ", " + myLocationItem.LocationAdmin1, inX + 10, 10, 30, new SolidColorBrush(Colors.Black), out inX, out inY);
             AddText(picCanvas, myLocationItem.Condition + " " + myLocationItem.WeatherDate.ToString(), oldInX + 10, inY, 30, new SolidColorBrush(Colors.Black), out inX, out inY);
